@@ -89,7 +89,7 @@ namespace Updater
 
                 }
 
-                string old = _MainWindow.LabelStatus.Text;
+                string old = _MainWindow.Dispatcher.Invoke(() => _MainWindow.LabelStatus.Text);
                 for (int i = wait_sec; i > 0; i--)
                 {
                     await _MainWindow.UpdateLabelStatus(1f, Lang.LangKey.ErrorRetry, message, i);
