@@ -10,7 +10,7 @@ namespace Updater
             switch (lang)
             {
                 case "ru":
-                case "ua":
+                case "uk":
                     _Now = _Ru;
                     break;
                 default:

@@ -198,6 +198,10 @@ namespace Updater
                     {
 
                     }               
+                    finally
+                    {
+                        p.Dispose();
+                    }
                 }
             }
             catch
@@ -309,6 +313,12 @@ namespace Updater
                                     else if (ContentLength > MaxContentLength)
                                         throw new InfoException(Lang.LangKey.DownloadingFileChangeSize);
 
+                                    if (totalBytesRead > 0 && response.StatusCode != System.Net.HttpStatusCode.PartialContent)
+                                    {
+                                        strem.SetLength(0);
+                                        totalBytesRead = 0;
+                                    }
+
                                     try
                                     {
                                         using (Stream responseStream = await response.Content.ReadAsStreamAsync())
@@ -339,9 +349,9 @@ namespace Updater
                         {
                             throw;
                         }
-                        catch
+                        catch (Exception ex)
                         {
-
+                            await RestartOnError(ex, Lang.LangKey.UnknownError, 5);
                         }
                     }
 
@@ -365,6 +375,8 @@ namespace Updater
             long MaxContentLength = 0;
 
             byte[] buffer = new byte[1024];
+            Decoder decoder = Encoding.UTF8.GetDecoder();
+            char[] chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
 
             try
             {
@@ -396,6 +408,13 @@ new System.Net.Http.Headers.RangeHeaderValue(totalBytesRead, MaxContentLength);
                                 else if (ContentLength > MaxContentLength)
                                     throw new InfoException(Lang.LangKey.DownloadingFileChangeSize);
 
+                                if (totalBytesRead > 0 && response.StatusCode != System.Net.HttpStatusCode.PartialContent)
+                                {
+                                    builder.Clear();
+                                    decoder.Reset();
+                                    totalBytesRead = 0;
+                                }
+
                                 try
                                 {
 
@@ -404,7 +423,7 @@ new System.Net.Http.Headers.RangeHeaderValue(totalBytesRead, MaxContentLength);
                                         int bytesRead;
                                         while ((bytesRead = responseStream.Read(buffer, 0, buffer.Length)) > 0)
                                         {
-                                            builder.Append(Encoding.UTF8.GetString(buffer, 0, bytesRead));
+                                            builder.Append(chars, 0, decoder.GetChars(buffer, 0, bytesRead, chars, 0));
                                             totalBytesRead += bytesRead;
 
                                             _MainWindow.UpdateDownloadBar(name_download, (long)MaxContentLength, (long)totalBytesRead);
@@ -429,9 +448,9 @@ new System.Net.Http.Headers.RangeHeaderValue(totalBytesRead, MaxContentLength);
                     {
                         throw;
                     }
-                    catch
+                    catch (Exception ex)
                     {
-
+                        await RestartOnError(ex, Lang.LangKey.UnknownError, 10);
                     }
                 }
 
