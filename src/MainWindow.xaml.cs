@@ -89,12 +89,12 @@ namespace Updater
         }
 
         #region Replaces штуки
-        private int GetPercent(long b, long a)
+        private int GetPercent(long MaxSize, long NowSize)
         {
-            if (b == 0)
+            if (MaxSize == 0)
                 return 0;
 
-            int result = (int)(a / ((decimal)b / 100));
+            int result = (int)(NowSize / ((decimal)MaxSize / 100));
 
             return result;
         }

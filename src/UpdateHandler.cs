@@ -20,7 +20,7 @@ namespace Updater
 
         private HttpClient _Client;
         private MainWindow _MainWindow;
-        private Timer _TimerKillProccess;
+        private Timer _TimerKillProcess;
         public UpdateHandler(MainWindow mainWindow)
         {
             _MainWindow = mainWindow;
@@ -28,11 +28,11 @@ namespace Updater
             {
                 Timeout = TimeSpan.FromSeconds(5)
             };
-            _TimerKillProccess = new Timer(Do_KillProcess,Process.GetCurrentProcess(), -1, -1);
+            _TimerKillProcess = new Timer(Do_KillProcess,Process.GetCurrentProcess(), -1, -1);
         }
         public void StartHandle()
         {    
-            _TimerKillProccess.Change(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
+            _TimerKillProcess.Change(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
             Task.Run(Handle);
         }
         private async Task Handle()
@@ -54,7 +54,7 @@ namespace Updater
                     await RestartOnError(ex, Lang.LangKey.UnknownError,10);
                 }
             }
-            _TimerKillProccess.Change(-1,-1);
+            _TimerKillProcess.Change(-1,-1);
 
             StartAntiCheat();
             Application.Current.Dispatcher.Invoke(Application.Current.Shutdown);
@@ -273,7 +273,7 @@ namespace Updater
         }
         private async Task<byte[]> DownloadFileWithRange_GetResponse(string Url, string FileName)
         {
-            using (var strem = new MemoryStream())
+            using (var stream = new MemoryStream())
             {
                 _MainWindow.UpdateDownloadBar(FileName,0,0);
 
@@ -315,7 +315,7 @@ namespace Updater
 
                                     if (totalBytesRead > 0 && response.StatusCode != System.Net.HttpStatusCode.PartialContent)
                                     {
-                                        strem.SetLength(0);
+                                        stream.SetLength(0);
                                         totalBytesRead = 0;
                                     }
 
@@ -326,7 +326,7 @@ namespace Updater
                                             int bytesRead;
                                             while ((bytesRead = responseStream.Read(buffer, 0, buffer.Length)) > 0)
                                             {
-                                                await strem.WriteAsync(buffer, 0, bytesRead);
+                                                await stream.WriteAsync(buffer, 0, bytesRead);
 
                                                 totalBytesRead += bytesRead;
                                                 _MainWindow.UpdateDownloadBar(FileName, (long)MaxContentLength, (long)totalBytesRead);
@@ -361,7 +361,7 @@ namespace Updater
                     _MainWindow.HideDownloadBar();
                 }
 
-                return strem.ToArray();
+                return stream.ToArray();
             }
 
         }
