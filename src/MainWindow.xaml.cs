@@ -1,5 +1,4 @@
 using System;
-using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -42,16 +41,12 @@ namespace Updater
         }
         public void UpdateLabelStatus(Lang.LangKey key, params object[] args)
         {
-            var text = Lang.GetText(key);
-            var new_text = string.Format(text, args);
-            UpdateLabelStatus(new_text);
+            UpdateLabelStatus(string.Format(Lang.GetText(key), args));
         }
 
         public async Task UpdateLabelStatus(float TimeDelaySec,Lang.LangKey key, params object[] args)
         {
-            var text = Lang.GetText(key);
-            var new_text = string.Format(text, args);
-            UpdateLabelStatus(new_text);
+            UpdateLabelStatus(string.Format(Lang.GetText(key), args));
 
             await Task.Delay((int)(TimeDelaySec*1000));
         }
@@ -67,9 +62,8 @@ namespace Updater
         {
             this.Dispatcher.Invoke(() =>
             {
-                var text = Lang.GetText(download_name);
                 ProgressDownload_Panel.Visibility = Visibility.Visible;
-                ProgressDownload_Text.Text = string.Format(Lang.GetText(Lang.LangKey.Download_TextProgress), text, GetSize(NowSize));
+                ProgressDownload_Text.Text = string.Format(Lang.GetText(Lang.LangKey.Download_TextProgress), Lang.GetText(download_name), GetSize(NowSize));
                 ProgressDownload.Value = GetPercent(MaxSize, NowSize); 
             });
         }
@@ -94,9 +88,7 @@ namespace Updater
             if (MaxSize == 0)
                 return 0;
 
-            int result = (int)(NowSize / ((decimal)MaxSize / 100));
-
-            return result;
+            return (int)(NowSize / ((decimal)MaxSize / 100));
         }
         private string GetSize(double len)
         {
@@ -107,9 +99,7 @@ namespace Updater
                 order++;
                 len = len / 1024;
             }
-            string result = String.Format("{0:0.##} {1}", len, sizes[order]);
-
-            return result;
+            return String.Format("{0:0.##} {1}", len, sizes[order]);
         }
         #endregion
 

@@ -28,7 +28,7 @@ namespace Updater
             {
                 Timeout = TimeSpan.FromSeconds(5)
             };
-            _TimerKillProcess = new Timer(Do_KillProcess,Process.GetCurrentProcess(), -1, -1);
+            _TimerKillProcess = new Timer(Do_KillProcess,Process.GetCurrentProcess(), Timeout.Infinite, Timeout.Infinite);
         }
         public void StartHandle()
         {    
@@ -54,7 +54,7 @@ namespace Updater
                     await RestartOnError(ex, Lang.LangKey.UnknownError,10);
                 }
             }
-            _TimerKillProcess.Change(-1,-1);
+            _TimerKillProcess.Change(Timeout.Infinite, Timeout.Infinite);
 
             StartAntiCheat();
             Application.Current.Dispatcher.Invoke(Application.Current.Shutdown);
@@ -65,7 +65,6 @@ namespace Updater
             try
             {
                 Process.Start($"{Environment.CurrentDirectory}{Path.DirectorySeparatorChar}AntiCheat.exe");
-                return;
             }
             catch
             {
@@ -294,8 +293,7 @@ namespace Updater
                             {
                                 if (totalBytesRead > 0L)
                                 {
-                                    request.Headers.Range =
-    new System.Net.Http.Headers.RangeHeaderValue(totalBytesRead, MaxContentLength);
+                                    request.Headers.Range = new RangeHeaderValue(totalBytesRead, MaxContentLength);
                                 }
 
                                 using (HttpResponseMessage response =
@@ -329,7 +327,7 @@ namespace Updater
                                                 await stream.WriteAsync(buffer, 0, bytesRead);
 
                                                 totalBytesRead += bytesRead;
-                                                _MainWindow.UpdateDownloadBar(FileName, (long)MaxContentLength, (long)totalBytesRead);
+                                                _MainWindow.UpdateDownloadBar(FileName, MaxContentLength, totalBytesRead);
                                             }
                                         }
                                     }
@@ -389,8 +387,7 @@ namespace Updater
                         {
                             if (totalBytesRead > 0L)
                             {
-                                request.Headers.Range =
-new System.Net.Http.Headers.RangeHeaderValue(totalBytesRead, MaxContentLength);
+                                request.Headers.Range = new RangeHeaderValue(totalBytesRead, MaxContentLength);
                             }
 
                             using (HttpResponseMessage response =
@@ -426,7 +423,7 @@ new System.Net.Http.Headers.RangeHeaderValue(totalBytesRead, MaxContentLength);
                                             builder.Append(chars, 0, decoder.GetChars(buffer, 0, bytesRead, chars, 0));
                                             totalBytesRead += bytesRead;
 
-                                            _MainWindow.UpdateDownloadBar(name_download, (long)MaxContentLength, (long)totalBytesRead);
+                                            _MainWindow.UpdateDownloadBar(name_download, MaxContentLength, totalBytesRead);
 
                                         }
                                     }
